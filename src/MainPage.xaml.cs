@@ -1,13 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using Microsoft.Phone.Controls;
 using Microsoft.Devices;
-using Microsoft.Xna.Framework;
 using System.Threading;
 using Microsoft.Phone.Shell;
 using System.Windows.Threading;

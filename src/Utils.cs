@@ -63,7 +63,7 @@ namespace CameraShow
 
                 // If color convert
                 if (r != g || g != b)
-                    gray[i] = (byte)((7 * r + 38 * g + 19 * b + 32) >> 6);
+                    gray[i] = (byte)((19 * r + 38 * g + 7 * b + 32) >> 6);
                 else
                     gray[i] = (byte)(r);
             }

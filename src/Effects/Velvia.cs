@@ -35,11 +35,11 @@ namespace CameraShow.Effects
                 g = (byte)((pixel & 0x0000FF00) >> 8);
                 b = (byte)(pixel & 0x000000FF);
 
-                r = Clamp(aRR * r + aRG * g + aRB * b);
-                g = Clamp(aGR * r + aGG * g + aGB * b);
+                byte vr = Clamp(aRR * r + aRG * g + aRB * b);
+                byte vg = Clamp(aGR * r + aGG * g + aGB * b);
                 b = Clamp(aBR * r + aBG * g + aBB * b);
 
-                dst[i] = unchecked((int)0xFF000000) | (r << 16) | (g << 8) | b;
+                dst[i] = unchecked((int)0xFF000000) | (vr << 16) | (vg << 8) | b;
             }
         }
     }
