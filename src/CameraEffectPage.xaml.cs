@@ -528,8 +528,9 @@ namespace CameraShow
         {
             _getFrames = false;
             // Busy-waits for the frame loop to exit; a thread blocked in WaitOne is not Running,
-            // so this can return before that thread has actually ended.
-            while (_getFramesThread != null && _getFramesThread.ThreadState == ThreadState.Running)
+            // so this can return before that thread has actually ended. The CurrentThread check
+            // keeps a worker that calls StopThread on itself from spinning forever.
+            while (_getFramesThread != null && _getFramesThread != Thread.CurrentThread && _getFramesThread.ThreadState == ThreadState.Running)
                 Thread.Sleep(10);
         }
 

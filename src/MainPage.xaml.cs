@@ -671,11 +671,11 @@ namespace CameraShow
 
                 if (i == pageIndex)
                 {
-                    tb.Style = Resources["PhoneTextNormalStyle"] as Style;
+                    tb.Style = Application.Current.Resources["PhoneTextNormalStyle"] as Style;
                 }
                 else
                 {
-                    tb.Style = Resources["PhoneTextSubtleStyle"] as Style;
+                    tb.Style = Application.Current.Resources["PhoneTextSubtleStyle"] as Style;
                 }
             }
         }
