@@ -30,12 +30,10 @@ namespace System.Windows.Controls
 
     public class Control : FrameworkElement
     {
-        private bool _isEnabled = true;
-
         /// <summary>The element that last took focus, which the phone shows on its screen.</summary>
         internal static Control Focused;
 
-        public bool IsEnabled { get { return _isEnabled; } set { _isEnabled = value; } }
+        public bool IsEnabled { get; set; } = true;
         public event EventHandler<KeyEventArgs> KeyDown;
 
         public bool Focus()

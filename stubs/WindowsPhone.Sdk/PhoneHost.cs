@@ -109,7 +109,7 @@ namespace Microsoft.Phone
                         if (check.IsEnabled) check.IsChecked = words[0] == "check";
                         break;
                     case "swipe":
-                        Elements(Page, false).OfType<Pivot>().First().SelectedIndex = int.Parse(words[1]) - 1;
+                        Elements(Page).OfType<Pivot>().First().SelectedIndex = int.Parse(words[1]) - 1;
                         break;
                     case "rotate":
                         _orientation = words[1] == "landscape" ? PageOrientation.LandscapeLeft : PageOrientation.PortraitUp;
@@ -219,14 +219,9 @@ namespace Microsoft.Phone
                 page.ChangeOrientation(_orientation);
         }
 
-        /// <summary>The elements shown: collapsed ones and pivot items other than the selected one are not.</summary>
-        private static IEnumerable<object> Elements(object element, bool shownOnly)
+        private static IEnumerable<object> Elements(object element)
         {
-            if (shownOnly && element is UIElement && ((UIElement)element).Visibility == Visibility.Collapsed) yield break;
-            yield return element;
-            var children = element is Pivot && shownOnly ? new[] { ((Pivot)element).SelectedItem } : XamlLoader.Children(element);
-            foreach (var child in children.Where(c => c != null))
-                foreach (var inner in Elements(child, shownOnly)) yield return inner;
+            return new[] { element }.Concat(XamlLoader.Children(element).SelectMany(Elements));
         }
 
         /// <summary>The bitmaps shown, each under the name of its element or of the nearest named one around it.</summary>
