@@ -54,9 +54,7 @@ namespace System.Windows.Navigation
     {
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame _frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { _frame = frame; }
-        public bool CanGoBack { get { return _frame.CanGoBack; } }
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
-        public void GoBack() { _frame.GoBack(); }
         public JournalEntry RemoveBackEntry() { return _frame.RemoveBackEntry(); }
     }
 }
@@ -109,7 +107,6 @@ namespace Microsoft.Phone.Controls
         internal NavigationService NavigationService { get; private set; }
         public Uri CurrentSource { get; private set; }
         public bool CanGoBack { get { return _backStack.Count > 0; } }
-        public IEnumerable<JournalEntry> BackStack { get { return _backStack.Select(u => new JournalEntry(u)).Reverse(); } }
         public event EventHandler<NavigationEventArgs> Navigated;
         public event EventHandler<NavigationFailedEventArgs> NavigationFailed;
 

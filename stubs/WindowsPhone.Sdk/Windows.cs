@@ -48,7 +48,6 @@ namespace System.Windows
             set { _items[key] = value; }
         }
         public void Add(object key, object value) { _items[key] = value; }
-        public bool Contains(object key) { return _items.ContainsKey(key); }
         internal object KeyOf(object value) { return _items.FirstOrDefault(p => p.Value == value).Key; }
     }
 
@@ -142,11 +141,8 @@ namespace System.Windows.Threading
     {
         private readonly ConcurrentQueue<Action> _queue = new ConcurrentQueue<Action>();
         private readonly AutoResetEvent _queued = new AutoResetEvent(false);
-        private readonly Thread _thread = Thread.CurrentThread;
 
         internal Action<Exception> Unhandled;
-
-        public bool CheckAccess() { return Thread.CurrentThread == _thread; }
 
         public void BeginInvoke(Action a)
         {
