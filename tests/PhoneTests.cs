@@ -6,7 +6,6 @@ using CameraShow.Effects;
 using Microsoft.Devices;
 using Microsoft.Phone;
 using Microsoft.Phone.Marketplace;
-using SkiaSharp;
 using WP7.Thumba.Sharing;
 using Xunit;
 
@@ -49,9 +48,7 @@ namespace CameraShow.Tests
         {
             var bitmap = new WriteableBitmap(width, height);
             pixels.CopyTo(bitmap.Pixels, 0);
-            using (var skia = bitmap.ToSkia())
-            using (var file = File.Create(Path.Combine(_folder, name)))
-                skia.Encode(file, SKEncodedImageFormat.Png, 100);
+            Skia.SavePng(bitmap, Path.Combine(_folder, name));
         }
 
         private string Start(bool camera = true, bool front = true)
@@ -113,6 +110,16 @@ namespace CameraShow.Tests
         {
             Do(gesture);
             Until(() => _phone.Page is PreviewPage);
+        }
+
+        /// <summary>Captures on the effect page, then shares from PreviewPage through SharePage to Flickr.</summary>
+        private void OpenFlickr()
+        {
+            OpenEffect("PreviewImage1");
+            Capture("appbar 0");
+            Assert.Contains("== SharePage", Do("appbar 0"));
+            Do("tap FlickrButton");
+            Until(() => _phone.Page is ShareOnFlickrPage);
         }
 
         private static void Near(int expected, int actual)
@@ -304,12 +311,8 @@ namespace CameraShow.Tests
         public void TrialShareSignsInToFlickrAndShowsTheFixedLockedTexts()
         {
             Start();
-            OpenEffect("PreviewImage1");
-            Capture("appbar 0");
+            OpenFlickr();
             Assert.Empty(Folder("CameraRoll"));
-            Assert.Contains("== SharePage", Do("appbar 0"));
-            Do("tap FlickrButton");
-            Until(() => _phone.Page is ShareOnFlickrPage);
 
             Assert.False(string.IsNullOrEmpty(FlickrApi.Instance.AuthToken));
             Assert.Equal(FlickrApi.Instance.AuthToken, _phone.Page.NavigationContext.QueryString["token"]);
@@ -323,11 +326,7 @@ namespace CameraShow.Tests
         {
             LicenseInformation.Paid = true;
             Start();
-            OpenEffect("PreviewImage1");
-            Capture("appbar 0");
-            Do("appbar 0");
-            Do("tap FlickrButton");
-            Until(() => _phone.Page is ShareOnFlickrPage);
+            OpenFlickr();
             Do("type TitleText Harbour");
             Do("type DescriptionText Boats at dawn");
             Do("type TagsText sea, boats");

@@ -130,9 +130,10 @@ namespace Microsoft.Phone
                         break;
                     case "shot":
                         Directory.CreateDirectory(_outDirectory);
-                        foreach (var shown in Images())
+                        var images = Images();
+                        foreach (var shown in images)
                             Skia.SavePng(shown.Value, Path.Combine(_outDirectory, shown.Key + ".png"));
-                        Note("shot: " + string.Join(", ", Images().Select(i => i.Key + ".png")) + " in " + Path.GetFullPath(_outDirectory));
+                        Note("shot: " + string.Join(", ", images.Select(i => i.Key + ".png")) + " in " + Path.GetFullPath(_outDirectory));
                         break;
                     default:
                         Note("unknown gesture: " + gesture);
@@ -225,7 +226,7 @@ namespace Microsoft.Phone
         }
 
         /// <summary>The bitmaps shown, each under the name of its element or of the nearest named one around it.</summary>
-        private IEnumerable<KeyValuePair<string, WriteableBitmap>> Images()
+        private List<KeyValuePair<string, WriteableBitmap>> Images()
         {
             var found = new List<KeyValuePair<string, WriteableBitmap>>();
             Describe(Page, Page, null, null, found);
