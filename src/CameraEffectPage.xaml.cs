@@ -295,9 +295,13 @@ namespace CameraShow
         {
             _capturing = false;
 
+            // A failed capture has no new picture to show, so the preview restarts instead.
             Dispatcher.BeginInvoke(delegate
             {
-                NavigationService.Navigate(new Uri("/PreviewPage.xaml", UriKind.Relative));
+                if (e.Succeeded)
+                    NavigationService.Navigate(new Uri("/PreviewPage.xaml", UriKind.Relative));
+                else
+                    StartThread();
             });
 
             AnalyticsHelper.Instance.Track("IO", "Capture");
@@ -527,10 +531,11 @@ namespace CameraShow
         private void StopThread()
         {
             _getFrames = false;
-            // Busy-waits for the frame loop to exit; a thread blocked in WaitOne is not Running,
-            // so this can return before that thread has actually ended. The CurrentThread check
-            // keeps a worker that calls StopThread on itself from spinning forever.
-            while (_getFramesThread != null && _getFramesThread != Thread.CurrentThread && _getFramesThread.ThreadState == ThreadState.Running)
+            _pauseFramesEvent.Set();
+            // Busy-waits for the frame loop to exit; a thread blocked in WaitOne is released by
+            // the Set above. The CurrentThread check keeps a worker that calls StopThread on
+            // itself from spinning forever.
+            while (_getFramesThread != null && _getFramesThread != Thread.CurrentThread && _getFramesThread.IsAlive)
                 Thread.Sleep(10);
         }
 

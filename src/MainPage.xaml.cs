@@ -289,12 +289,12 @@ namespace CameraShow
         private void StopThread()
         {
             _getFrames = false;
+            _pauseFramesEvent.Set();
 
-            // Waits only while the worker is Running; a worker blocked in
-            // _pauseFramesEvent.WaitOne is in WaitSleepJoin and is not waited for. The
-            // CurrentThread check keeps a worker that calls StopThread on itself from spinning
-            // forever.
-            while (_getFramesThread != null && _getFramesThread != Thread.CurrentThread && _getFramesThread.ThreadState == ThreadState.Running)
+            // Waits until the worker has ended; a worker blocked in _pauseFramesEvent.WaitOne is
+            // released by the Set above and leaves on its next loop check. The CurrentThread
+            // check keeps a worker that calls StopThread on itself from spinning forever.
+            while (_getFramesThread != null && _getFramesThread != Thread.CurrentThread && _getFramesThread.IsAlive)
             {
                 Thread.Sleep(10);
             }

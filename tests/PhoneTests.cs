@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Media.Imaging;
 using CameraShow.Effects;
 using Microsoft.Devices;
@@ -101,7 +103,7 @@ namespace CameraShow.Tests
 
         private void OpenEffect(string tile)
         {
-            Until(() => Shown("OriginalPreviewImage1") != null);
+            Until(() => Shown(tile) != null);
             Assert.Contains("== CameraEffectPage", Do("tap " + tile));
             Until(() => Shown("ViewFinderImage") != null);
         }
@@ -166,7 +168,10 @@ namespace CameraShow.Tests
             Assert.Equal(Applied(BathroomWindow.Instance, frame), Shown("PreviewImage3"));
             Assert.Null(Shown("PreviewImage4"));
 
+            // Swiping while page 1's worker waits for its copy ends that worker: page 1's tiles stay as cleared.
+            Thread.Sleep(100);
             var screen = Do("swipe 2");
+            Array.Clear(((WriteableBitmap)((TilePreview)_phone.Page.FindName("OriginalPreviewImage1")).Source).Pixels);
             Assert.Contains("text Page2Text \"2\" PhoneTextNormalStyle", screen);
             Assert.Contains("text Page1Text \"1\" PhoneTextSubtleStyle", screen);
             Until(() => Shown("PreviewImage7") != null);
@@ -176,6 +181,8 @@ namespace CameraShow.Tests
             Assert.Equal(Applied(Stamp.Instance, luminance), Shown("PreviewImage6"));
             Assert.Equal(Applied(Posterize.Instance, luminance), Shown("PreviewImage7"));
             Assert.Null(Shown("PreviewImage8"));
+            Do("wait 300");
+            Assert.Null(Shown("OriginalPreviewImage1"));
 
             Do("swipe 3");
             Until(() => Shown("PreviewImage11") != null);
@@ -237,6 +244,12 @@ namespace CameraShow.Tests
             Invert.Instance.Apply(ref expected, _picture, Width, Height);
             Assert.Equal(expected, Shown("ViewFinderImage"));
             Assert.Contains("image ViewFinderImage 640x480 turned 90", Do("wait 100"));
+            // Turning while the worker waits for its render leaves one worker, not two.
+            var threads = Process.GetCurrentProcess().Threads.Count;
+            Thread.Sleep(100);
+            Assert.Contains("image ViewFinderImage 640x480\n", Do("rotate landscape").Replace("\r", ""));
+            Do("wait 300");
+            Assert.InRange(Process.GetCurrentProcess().Threads.Count, 0, threads);
             Assert.Contains("Effect\tInvert", Log);
 
             Assert.Contains("== MainPage", Do("back"));
