@@ -93,8 +93,8 @@ namespace CameraShow
         }
 
         /// <summary>
-        /// Back is cancelled and always leads to SharePage. Together with RemoveBackEntry, this
-        /// keeps this page out of the back stack.
+        /// Back is cancelled and always leads to SharePage. Together with RemoveBackEntry here and
+        /// in OnNavigatedFrom, this keeps this page and SharePage out of the back stack.
         /// </summary>
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)
         {
@@ -120,6 +120,14 @@ namespace CameraShow
 
             // FlickrApi.Instance is shared, so every later upload uses this token.
             FlickrApi.Instance.AuthToken = AuthToken;
+        }
+
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            // Going to SharePage by Back puts this page on the back stack; its entry is removed so
+            // Back on SharePage goes on to the page before, not here again.
+            if (e.Content is SharePage)
+                NavigationService.RemoveBackEntry();
         }
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
@@ -285,7 +293,7 @@ namespace CameraShow
                                     MessageBox.Show("Y你的照片已上传成功!                               ", "CAMERA SHOW", MessageBoxButton.OK);
                                     AnalyticsHelper.Instance.Track("Share", "Flickr");
 
-                                    NavigationService.Navigate(new Uri("/PreviewPage.xaml", UriKind.Relative));
+                                    NavigationService.GoBack();
                                 }
                                 else
                                 {

@@ -332,6 +332,11 @@ namespace CameraShow.Tests
             var screen = Do("type TitleText mine");
             Assert.Contains("box TitleText \"Camera Show for WP7\" (disabled)", screen);
             Assert.Contains("box TagsText \"camera show, wp7\" (disabled)", screen);
+
+            // Back leads to SharePage, and back from there on to the picture and the effect page.
+            Assert.Contains("== SharePage", Do("back"));
+            Assert.Contains("== PreviewPage", Do("back"));
+            Assert.Contains("== CameraEffectPage", Do("back"));
         }
 
         [Fact]

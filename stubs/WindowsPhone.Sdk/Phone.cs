@@ -55,6 +55,7 @@ namespace System.Windows.Navigation
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame _frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { _frame = frame; }
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
+        public void GoBack() { _frame.GoBack(); }
         public JournalEntry RemoveBackEntry() { return _frame.RemoveBackEntry(); }
     }
 }
