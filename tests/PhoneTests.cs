@@ -73,10 +73,15 @@ namespace CameraShow.Tests
             return Directory.Exists(path) ? Directory.GetFiles(path).OrderBy(f => f).ToArray() : new string[0];
         }
 
-        private int[] Shown(string name)
+        private WriteableBitmap Bitmap(string name)
         {
             var element = _phone.Page.FindName(name);
-            var bitmap = (element is TilePreview ? ((TilePreview)element).Source : ((System.Windows.Controls.Image)element).Source) as WriteableBitmap;
+            return (element is TilePreview ? ((TilePreview)element).Source : ((System.Windows.Controls.Image)element).Source) as WriteableBitmap;
+        }
+
+        private int[] Shown(string name)
+        {
+            var bitmap = Bitmap(name);
             return bitmap == null || bitmap.Pixels.All(p => p == 0) ? null : bitmap.Pixels;
         }
 
@@ -171,7 +176,7 @@ namespace CameraShow.Tests
             // Swiping while page 1's worker waits for its copy ends that worker: page 1's tiles stay as cleared.
             Thread.Sleep(100);
             var screen = Do("swipe 2");
-            Array.Clear(((WriteableBitmap)((TilePreview)_phone.Page.FindName("OriginalPreviewImage1")).Source).Pixels);
+            Array.Clear(Bitmap("OriginalPreviewImage1").Pixels);
             Assert.Contains("text Page2Text \"2\" PhoneTextNormalStyle", screen);
             Assert.Contains("text Page1Text \"1\" PhoneTextSubtleStyle", screen);
             Until(() => Shown("PreviewImage7") != null);
